@@ -1,0 +1,55 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ExtUtility
+{
+	public static class UnclassifiableFunctions
+	{
+		public static IEnumerable<uint> UintRange(uint start, uint end)
+		{
+			for (uint i = start; i < end; i++)
+			{
+				yield return i;
+			}
+		}
+		public static List<uint> CalculateValues(string str)
+		{
+			List<uint> list = new List<uint>();
+
+			var inputString = str;
+			inputString = inputString.Replace(" ", "");
+			string[] parts = inputString.Split(',');
+			foreach (var item1 in parts)
+			{
+
+				if (string.IsNullOrEmpty(item1)) continue; //игнорировать пустые строки
+				if (uint.TryParse(item1, out uint i1))
+				{
+					list.Add(i1);
+				}
+				else if (item1.Contains('-'))
+				{
+					var nums = item1.Split('-');
+					uint from = uint.Parse(nums[0]);
+					uint to = uint.Parse(nums[1]);
+
+					var newList = UintRange(from, to + 1).ToList();
+					list.AddRange(newList);
+				}
+				else if (item1.Contains('~'))//исключения
+				{
+					var index = uint.Parse(item1.Replace("~", ""));
+					var newList = UintRange(uint.MinValue, uint.MaxValue).ToList();
+					newList.Remove(index);
+					list.AddRange(newList);
+				}
+				else
+				{
+				}
+			}
+			return list.Distinct().ToList(); //вернуть список значений представленных в строке
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace LogReader
+{
+    public partial class App : Application
+    {
+    }
+}
