@@ -1,12 +1,11 @@
 using ExtUtility;
 using LogReader.Models.Descroptions;
-using LogReader.Models.EventEvaluation;
 using LogReader.Models.Formats;
-using LogReader.Models.FunctionalGroup;
 using LogReader.Models.Interpritators;
 using LogReader.Models.RecordStorage;
 using LogReader.Models.Translate;
 using Newtonsoft.Json;
+using System;
 using System.Collections;
 using System.Collections.ObjectModel;
 

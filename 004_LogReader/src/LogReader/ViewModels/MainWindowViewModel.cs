@@ -129,6 +129,7 @@ namespace LogReader.ViewModels
             // подписка на событие изменения настроек
             AppSettingsManager.SettingsChanged += (s, e) => OnPropertyChanged(nameof(SearchVisibility));
             AppSettingsManager.SettingsChanged += OnSettingsChanged;
+            LambdaTranslates.CollectionChanged += (s, e) => OnPropertyChanged(nameof(IsLambdaTranslatesHidden));
 
             AppSettingsManager.Initialize();
 
@@ -198,6 +199,7 @@ namespace LogReader.ViewModels
                     }
 
                     Records = new System.Collections.ObjectModel.ObservableCollection<Record>(recordsFromFile);
+                    OnSelectFilter(null);
                 }
             }
         }
@@ -499,7 +501,7 @@ namespace LogReader.ViewModels
             header += $"Время: {Filter.GetDateTimeFrom()} - {Filter.GetDateTimeTo()}\n";
 
             var selectedEvents = Filter.EventFilters.Where(f => !f.IsChecked).Count() > 0
-                ? string.Join(", ", Filter.EventFilters.Select(f => f.Name))
+                ? string.Join(", ", Filter.EventFilters.Where(f => f.IsChecked).Select(f => f.Name))
                 : "все";
 
             header += $"События: {selectedEvents}\n";

@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Windows;
 using System.Windows.Markup;
+using LogReader.ViewModels;
 
 namespace LogReader
 {
@@ -9,6 +10,7 @@ namespace LogReader
         public MainWindow()
         {
             InitializeComponent();
+            DataContext = new MainWindowViewModel();
             dpFrom.Language = XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag);
             dpTo.Language = XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag);
         }
