@@ -20,7 +20,7 @@ namespace LogReader.Commands
             remove => CommandManager.RequerySuggested -= value;
         }
 
-        public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
+        public bool CanExecute(object parameter) => _canExecute(parameter);
 
         public void Execute(object parameter) => _execute(parameter);
     }
