@@ -63,6 +63,27 @@ namespace LogReader.Tests
 
             Assert.True(unit.Check(records[1].GetRecordStorage()));
             Assert.False(unit.Check(records[2].GetRecordStorage()));
+
+            var notFault = Newtonsoft.Json.JsonConvert.DeserializeObject<Models.Translate.Rule>("{ \"Path\": \"record/ev_type\", \"Value\": \"~2\" }");
+            notFault.CalculateValues();
+            Assert.True(notFault.Check(records[1].GetRecordStorage()));
+            Assert.False(notFault.Check(records[3].GetRecordStorage()));
+        }
+
+        [Fact]
+        public void SettingsReset_UnchecksEventsOnScreen()
+        {
+            TestLog.Write();
+            var settings = new ViewModels.SettingsViewModel();
+            var alarm = settings.Events.Single(e => e.EventId == "alarm");
+            alarm.IsSelected = true;
+            var notified = false;
+            alarm.PropertyChanged += (s, e) => notified = e.PropertyName == "IsSelected";
+
+            settings.ResetCommand.Execute(null);
+
+            Assert.False(alarm.IsSelected);
+            Assert.True(notified);
         }
     }
 }

@@ -31,6 +31,14 @@ namespace LogReader.Tests
             Assert.Equal("station.cfg", cfg.Name);
             Assert.Equal(" Станция", cfg.ObjectName);
 
+            var otherLog = System.IO.Path.Combine(TestLog.Folder, "other.bin");
+            var otherKey = (uint)CRC_Asm.GetKeyFromFile(System.IO.Path.Combine(TestLog.Folder, "other.cfg"));
+            var header = new byte[64];
+            BitConverter.GetBytes(otherKey).CopyTo(header, 8);
+            System.IO.File.WriteAllBytes(otherLog, header);
+            openBin.BinPath = otherLog;
+            Assert.Equal("other.cfg", Assert.Single(openBin.CfgList).Name);
+
             var change = records[1];
             Assert.Equal("2", change.recordNumber.ToString());
             Assert.Equal(TestLog.Time(TestLog.Day(1)), change.recordTime.ToString());
@@ -68,6 +76,12 @@ namespace LogReader.Tests
 
             Assert.Equal($"1001 [ОТСТУТСТВУЕТ КОФИГУРАЦИЯ С КЛЮЧЕМ: {(int)TestLog.UnknownKey}]", records[5].RecordSignalTranslate.Translation);
             Assert.Equal("Значение не определено", records[5].recordTime.ToString());
+
+            var kwargs = new Kwargs { DictPointer = "ev_type_t", Alternative = new Alternative { Values = "~2", AlternativeDictionary = "state_t", MemoryName = "alt" } };
+            FormatMemory.SetVariable("alt", new System.Collections.BitArray(new byte[] { 1 }));
+            Assert.Equal("вкл", Models.Interpritators.BaseInterpritators.DictInterpritator(kwargs, new System.Collections.BitArray(new byte[] { 3 })));
+            FormatMemory.SetVariable("alt", new System.Collections.BitArray(new byte[] { 2 }));
+            Assert.Equal("Диагностика", Models.Interpritators.BaseInterpritators.DictInterpritator(kwargs, new System.Collections.BitArray(new byte[] { 3 })));
         }
 
         [Fact]
@@ -81,6 +95,10 @@ namespace LogReader.Tests
             Assert.Equal("вкл", changed.OldValue);
             Assert.Equal("выкл", changed.NewValue);
             Assert.Contains(info.TranslateInfo.CommonValues.Values, v => v.Item1 == "Сигнал" && v.Item2 == "Насос");
+
+            var oneSided = new Models.Translate.CompareTranslateInfo();
+            oneSided.UncommonValuesRight.Add("state", Tuple.Create("Состояние", "вкл"));
+            Assert.Equal(Tuple.Create("", "вкл"), oneSided.UncommonValues["Состояние"]);
         }
 
         [Fact]

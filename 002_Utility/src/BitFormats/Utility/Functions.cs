@@ -14,9 +14,10 @@ namespace ExtUtility
 				yield return i;
 			}
 		}
-		public static List<uint> CalculateValues(string str)
+		public static List<uint> CalculateValues(string str, out List<uint> excluded)
 		{
 			List<uint> list = new List<uint>();
+			excluded = new List<uint>();
 
 			var inputString = str;
 			inputString = inputString.Replace(" ", "");
@@ -41,15 +42,13 @@ namespace ExtUtility
 				else if (item1.Contains('~'))//исключения
 				{
 					var index = uint.Parse(item1.Replace("~", ""));
-					var newList = UintRange(uint.MinValue, uint.MaxValue).ToList();
-					newList.Remove(index);
-					list.AddRange(newList);
+					excluded.Add(index); //подходит любое значение, кроме index
 				}
 				else
 				{
 				}
 			}
-			return list.Distinct().ToList(); //вернуть список значений представленных в строке
+			return list.Distinct().ToList(); //вернуть список значений представленных в строке (исключения - в excluded)
 		}
 	}
 }

@@ -161,11 +161,11 @@ namespace LogReader.Models.Interpritators
 			if (kwargs.Alternative == null) return null;
 			BitArray alternativeValueArray = FormatMemory.GetVariable(kwargs.Alternative.MemoryName);
 
-			List<uint> values = UnclassifiableFunctions.CalculateValues(kwargs.Alternative.Values);
+			List<uint> values = UnclassifiableFunctions.CalculateValues(kwargs.Alternative.Values, out List<uint> excluded);
 
 			uint alternativeValue = BitArrayUtility.GetUintFromBitArray(alternativeValueArray);
 
-			if (!values.Contains(alternativeValue)) return null;
+			if (!values.Contains(alternativeValue) && !excluded.Any(e => e != alternativeValue)) return null;
 			var newKwargs = new Kwargs
 			{
 				Id = kwargs.Id,

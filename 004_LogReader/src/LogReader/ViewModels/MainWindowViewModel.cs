@@ -581,8 +581,11 @@ namespace LogReader.ViewModels
                     .Where(r => DateTime.TryParse(r.recordTime.ToString(), out _))
                     .Select(r => DateTime.Parse(r.recordTime.ToString()));
 
-                defaultDateFrom = validDates.Min().Date;
-                defaultDateTo = validDates.Max().Date.AddDays(1);
+                if (validDates.Any())
+                {
+                    defaultDateFrom = validDates.Min().Date;
+                    defaultDateTo = validDates.Max().Date.AddDays(1);
+                }
 
                 OnResetFilters(null);
 

@@ -63,6 +63,7 @@ namespace LogReader.ViewModels
                 if (Set(ref _binPath, value)) 
                 { 
                     LoadBin();
+                    if (CfgFolderPath == Path.GetDirectoryName(value)) LoadCfg(); // та же папка: список по ключам нового журнала
                     CfgFolderPath = Path.GetDirectoryName(value);
                 }
             }

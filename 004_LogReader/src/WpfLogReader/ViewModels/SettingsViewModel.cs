@@ -9,10 +9,11 @@ using System.Windows.Input;
 
 namespace LogReader.ViewModels
 {
-    public class EventSelectionItem
+    public class EventSelectionItem : BaseViewModel
     {
+        private bool _isSelected;
         public string Description { get; set; }
-        public bool IsSelected { get; set; }
+        public bool IsSelected { get => _isSelected; set => Set(ref _isSelected, value); }
         public string Color { get; set; }
         public string EventId { get; set; }
     }

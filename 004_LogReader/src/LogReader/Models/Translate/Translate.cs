@@ -12,6 +12,7 @@ namespace LogReader.Models.Translate
         public string Path;
         public List<uint> Values;
         public string Event;
+        private List<uint> _excludedValues = new List<uint>();
 
         [JsonProperty("Value")]
         private string _valuesStr;
@@ -22,7 +23,7 @@ namespace LogReader.Models.Translate
             var value = TranslateMetods.GetValueFromStorage(storage,path);
             if (!value.HasValue)
                 return false;
-            return Values.Contains(value.Value);
+            return Values.Contains(value.Value) || _excludedValues.Any(e => e != value.Value);
         }
         public void CalculateValues()
         {
@@ -52,9 +53,7 @@ namespace LogReader.Models.Translate
                 if (str.Contains('~'))
                 {
                     var s = uint.Parse(str.Replace("~", ""));
-                    var f = TranslateMetods.UintRange(0, uint.MaxValue).ToList();
-                    f.Remove(s);
-                    values.AddRange(f);
+                    _excludedValues.Add(s);
                     continue;
                 }
             }
@@ -130,7 +129,9 @@ namespace LogReader.Models.Translate
             var commonys = UncommonValuesLeft.Keys.Union(UncommonValuesRight.Keys).Distinct();
             foreach (var item in commonys)
             {
-                res.Add(UncommonValuesLeft[item].Item1, new Tuple<string, string>(UncommonValuesLeft[item].Item2, UncommonValuesRight[item].Item2));
+                UncommonValuesLeft.TryGetValue(item, out var left);
+                UncommonValuesRight.TryGetValue(item, out var right);
+                res.Add((left ?? right).Item1, new Tuple<string, string>(left?.Item2 ?? "", right?.Item2 ?? ""));
             }
             return res;
         }
