@@ -33,9 +33,7 @@ namespace LogReader.Tests
 
             var otherLog = System.IO.Path.Combine(TestLog.Folder, "other.bin");
             var otherKey = (uint)CRC_Asm.GetKeyFromFile(System.IO.Path.Combine(TestLog.Folder, "other.cfg"));
-            var header = new byte[64];
-            BitConverter.GetBytes(otherKey).CopyTo(header, 8);
-            System.IO.File.WriteAllBytes(otherLog, header);
+            System.IO.File.WriteAllBytes(otherLog, TestLog.Bytes(1, 100, otherKey, 255, 2, 0));
             openBin.BinPath = otherLog;
             Assert.Equal("other.cfg", Assert.Single(openBin.CfgList).Name);
 

@@ -76,7 +76,7 @@ namespace LogReader.Tests
 
         public static string Time(uint seconds) => new DateTime(2001, 1, 1).AddSeconds(seconds).ToString();
 
-        private static byte[] Bytes(uint number, uint time, uint key, byte type, params byte[] ev)
+        public static byte[] Bytes(uint number, uint time, uint key, byte type, params byte[] ev)
         {
             var record = new byte[64];
             BitConverter.GetBytes(number).CopyTo(record, 0);
