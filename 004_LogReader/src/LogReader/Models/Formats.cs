@@ -63,11 +63,11 @@ namespace LogReader.Models.Formats
         [JsonProperty("ValueSize")]
         public readonly int valueSize = 1;
         [JsonProperty("Components")]
-        public readonly FormatСomponent[] сomponents = null;
+        public readonly FormatComponent[] components = null;
         public string ToString(System.Collections.BitArray source, bool isNoname)
         {
             string result = name + ":";
-            foreach (var component in сomponents)
+            foreach (var component in components)
             {
                 string componentString = component.ToString(source);
                 if (componentString != "")
@@ -83,7 +83,7 @@ namespace LogReader.Models.Formats
     /// <summary>
     /// Формат предназначен для отображения записи
     /// </summary>
-    public class FormatСomponent
+    public class FormatComponent
     {
 		[JsonProperty("Name")]
 		public readonly string name;

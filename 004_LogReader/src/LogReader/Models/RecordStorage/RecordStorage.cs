@@ -18,7 +18,7 @@ namespace LogReader.Models.RecordStorage
 		{
 			PathID = format.pathid;
 			string ownPath = path == "" ? PathID : path + "/" + PathID;
-			foreach (var component in format.сomponents)
+			foreach (var component in format.components)
 			{
 				BitArray data = (component.memoryName != "" ? FormatMemory.GetVariable(component.memoryName) : null)
 					?? BitArrayUtility.GetSegmentFromBitArray(source, component.offset, component.length);
@@ -50,7 +50,7 @@ namespace LogReader.Models.RecordStorage
 		public string GetStringValue { get; }
 		public uint GetUIntValue { get; }
 
-		public RecordParameter(FormatСomponent component, BitArray data, string path)
+		public RecordParameter(FormatComponent component, BitArray data, string path)
 		{
 			Name = component.name;
 			Path = path;
