@@ -17,9 +17,8 @@ namespace LogReader.Models.Descroptions
         {
             if (System.IO.File.Exists(path))
             {
-                DescriptionList test = JsonConvert.DeserializeObject<DescriptionList>(
+                _descriptions = JsonConvert.DeserializeObject<DescriptionList>(
                     System.IO.File.ReadAllText(path, Encoding.UTF8));
-                _descriptions = test;
             }
             else
             {

@@ -127,11 +127,6 @@ namespace LogReader.Models.Interpritators
 
 		public static string TrainInterpritator(Kwargs kwargs, BitArray source)
 		{
-			BitArray data = source;
-			if (kwargs.MemoryName != "")
-			{
-				data = FormatMemory.GetVariable(kwargs.MemoryName);
-			}
 			DataTrain.DataTrain.Clear();
 			BitArray childs = source;
 			while(childs.Length > 32)
@@ -146,7 +141,6 @@ namespace LogReader.Models.Interpritators
 				int size = (int)BitArrayUtility.GetUintFromBitArray(sizeArray) * 8;
 				BitArray recordArray = BitArrayUtility.GetSegmentFromBitArray(childs, 16, size);
 
-				string hex = DefaultInterpritator(kwargs, source);
 				childs = BitArrayUtility.GetSegmentFromBitArray(childs, 16 + size, childs.Length - (16 + size));
 				string converter = kwargs.Datatrain.ContainsKey(type) ? kwargs.Datatrain[type] : "HEX";
 				string val = InterpritatorDict.GetInterpritator(converter)(kwargs, recordArray);

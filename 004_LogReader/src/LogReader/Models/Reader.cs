@@ -29,12 +29,6 @@ namespace LogReader.Models
 					int formatIndex = 0;
 					foreach (var pr in FingerPrintManager.FingerPrints)
 					{
-						BitArray fpBitArray = BitArrayUtility.GetSegmentFromBitArray(
-							new BitArray(new int[] { pr.BitMask }),
-							0,
-							pr.Length
-							);
-
 						// Общая длина считываемого буфера
 						int bufferLength = (int)(Math.Ceiling(pr.Offset / 8d) + Math.Ceiling(pr.Length / 8d));
 

@@ -102,8 +102,8 @@ namespace LogReader.ViewModels
         {
             var printFont = new Font("Times New Roman", 11);
 
-            int charactersOnPage = 50;
-            int linesPerPage = 50;
+            int charactersOnPage;
+            int linesPerPage;
 
             e.Graphics.MeasureString(_stringToPrint, printFont, e.MarginBounds.Size,
                 StringFormat.GenericTypographic, out charactersOnPage, out linesPerPage);

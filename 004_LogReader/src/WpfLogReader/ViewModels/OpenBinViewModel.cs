@@ -154,7 +154,7 @@ namespace LogReader.ViewModels
                         var cfg = new CfgVM(file);
                         if (BinHashes.Contains(cfg.Hash))
                         {
-                            list.Add(new CfgVM(file));
+                            list.Add(cfg);
                         }
                     }
                 }
