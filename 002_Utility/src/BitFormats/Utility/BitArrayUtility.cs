@@ -35,9 +35,9 @@ namespace ExtUtility
 		}
 		public static BitArray GetSegmentFromBitArray(BitArray bitArray, int offset, int length)
 		{
-			var array1 = new bool[bitArray.Length];
-			bitArray.CopyTo(array1, 0);
-			var result = new BitArray(array1.Skip(offset).Take(length).ToArray());
+			var bits = new bool[bitArray.Length];
+			bitArray.CopyTo(bits, 0);
+			var result = new BitArray(bits.Skip(offset).Take(length).ToArray());
 			return result;
 		}
 	}

@@ -22,26 +22,26 @@ namespace ExtUtility
 			var inputString = str;
 			inputString = inputString.Replace(" ", "");
 			string[] parts = inputString.Split(',');
-			foreach (var item1 in parts)
+			foreach (var part in parts)
 			{
 
-				if (string.IsNullOrEmpty(item1)) continue; //игнорировать пустые строки
-				if (uint.TryParse(item1, out uint i1))
+				if (string.IsNullOrEmpty(part)) continue; //игнорировать пустые строки
+				if (uint.TryParse(part, out uint value))
 				{
-					list.Add(i1);
+					list.Add(value);
 				}
-				else if (item1.Contains('-'))
+				else if (part.Contains('-'))
 				{
-					var nums = item1.Split('-');
+					var nums = part.Split('-');
 					uint from = uint.Parse(nums[0]);
 					uint to = uint.Parse(nums[1]);
 
 					var newList = UintRange(from, to + 1).ToList();
 					list.AddRange(newList);
 				}
-				else if (item1.Contains('~'))//исключения
+				else if (part.Contains('~'))//исключения
 				{
-					var index = uint.Parse(item1.Replace("~", ""));
+					var index = uint.Parse(part.Replace("~", ""));
 					excluded.Add(index); //подходит любое значение, кроме index
 				}
 				else

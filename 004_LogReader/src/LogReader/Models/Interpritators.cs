@@ -110,9 +110,9 @@ namespace LogReader.Models.Interpritators
 			string datatrainResult = CheckDataTrain(kwargs.fromDatatrain);
 			if (datatrainResult != null) return datatrainResult;
 
-			int mask = (int)BitArrayUtility.GetUintFromBitArray(FormatMemory.GetVariable(kwargs.MemoryName));
+			int hash = (int)BitArrayUtility.GetUintFromBitArray(FormatMemory.GetVariable(kwargs.MemoryName));
 			int value = (int)BitArrayUtility.GetUintFromBitArray(source);
-			return ConfigManager.GetSignalName(mask, value) ?? $"{value} [ОТСТУТСТВУЕТ КОФИГУРАЦИЯ С КЛЮЧЕМ: {mask}]";
+			return ConfigManager.GetSignalName(hash, value) ?? $"{value} [ОТСТУТСТВУЕТ КОФИГУРАЦИЯ С КЛЮЧЕМ: {hash}]";
 		}
 
 		public static string DutyInterpreter(Kwargs kwargs, BitArray source)
@@ -120,9 +120,9 @@ namespace LogReader.Models.Interpritators
 			string datatrainResult = CheckDataTrain(kwargs.fromDatatrain);
 			if (datatrainResult != null) return datatrainResult;
 
-			int mask = (int)BitArrayUtility.GetUintFromBitArray(FormatMemory.GetVariable(kwargs.MemoryName));
+			int hash = (int)BitArrayUtility.GetUintFromBitArray(FormatMemory.GetVariable(kwargs.MemoryName));
 			int value = (int)BitArrayUtility.GetUintFromBitArray(source);
-			return ConfigManager.GetDutyName(mask, value) ?? $"{value} [ОТСТУТСТВУЕТ КОФИГУРАЦИЯ С КЛЮЧЕМ: {mask}]";
+			return ConfigManager.GetDutyName(hash, value) ?? $"{value} [ОТСТУТСТВУЕТ КОФИГУРАЦИЯ С КЛЮЧЕМ: {hash}]";
 		}
 
 		public static string TrainInterpritator(Kwargs kwargs, BitArray source)

@@ -36,7 +36,7 @@ namespace LogReader.ViewModels
 
         public InfoViewModel()
         {
-            PrintCommand = new LambdaCommand(OnPrintExecuted, CanOpenCfgCommandExecute);
+            PrintCommand = new LambdaCommand(OnPrintExecuted, CanPrintExecute);
         }
 
         #endregion
@@ -66,7 +66,7 @@ namespace LogReader.ViewModels
             get => UncommonValues.Count == 0 ? Visibility.Hidden : Visibility.Visible;
         }
 
-        private bool CanOpenCfgCommandExecute(object p) => true;
+        private bool CanPrintExecute(object p) => true;
         private void OnPrintExecuted(object p)
         {
             _stringToPrint = GetStringForPrinting();

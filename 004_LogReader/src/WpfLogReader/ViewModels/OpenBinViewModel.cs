@@ -39,7 +39,7 @@ namespace LogReader.ViewModels
         private string _binPath;
         public ICommand OpenBinCommand { get; }
         private bool _isBinSelected = false;
-        private ObservableCollection<int> _binKeys = new ObservableCollection<int>();
+        private ObservableCollection<int> _binHashes = new ObservableCollection<int>();
 
         private string _cfgFolderPath;
         public ICommand OpenCfgCommand { get; }
@@ -97,10 +97,10 @@ namespace LogReader.ViewModels
 
         public ObservableCollection<int> BinHashes
         {
-            get => _binKeys;
+            get => _binHashes;
             set
             {
-                Set(ref _binKeys, value);
+                Set(ref _binHashes, value);
             }
         }
 

@@ -126,8 +126,8 @@ namespace LogReader.Models.Translate
         public Dictionary<string, Tuple<string,string>> CompareUncommonValues()
         {
             Dictionary<string, Tuple<string, string>> res = new Dictionary<string, Tuple<string, string>>();
-            var commonys = UncommonValuesLeft.Keys.Union(UncommonValuesRight.Keys).Distinct();
-            foreach (var item in commonys)
+            var uncommonKeys = UncommonValuesLeft.Keys.Union(UncommonValuesRight.Keys).Distinct();
+            foreach (var item in uncommonKeys)
             {
                 UncommonValuesLeft.TryGetValue(item, out var left);
                 UncommonValuesRight.TryGetValue(item, out var right);
