@@ -91,7 +91,7 @@ namespace ConfigurationManager
             for (Match m = regex.Match(file); m.Success; m = m.NextMatch())
             {
                 var id = int.Parse(m.Groups["id"].Value);
-                var name = m.Groups["name"].Value;
+                var name = m.Groups["name"].Value.Replace("\r", "");
 
                 signals[id] = name;
             }
