@@ -7,11 +7,11 @@ namespace ExtUtility
 {
 	public static class UnclassifiableFunctions
 	{
-		public static IEnumerable<uint> UintRange(uint start, uint end)
+		public static IEnumerable<uint> UintRange(uint start, ulong end)
 		{
-			for (uint i = start; i < end; i++)
+			for (ulong i = start; i < end; i++)
 			{
-				yield return i;
+				yield return (uint)i;
 			}
 		}
 		public static List<uint> CalculateValues(string str, out List<uint> excluded)
@@ -36,7 +36,7 @@ namespace ExtUtility
 					uint from = uint.Parse(nums[0]);
 					uint to = uint.Parse(nums[1]);
 
-					var newList = UintRange(from, to + 1).ToList();
+					var newList = UintRange(from, to + 1UL).ToList();
 					list.AddRange(newList);
 				}
 				else if (part.Contains('~'))//исключения

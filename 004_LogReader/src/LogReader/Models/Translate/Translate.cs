@@ -46,7 +46,7 @@ namespace LogReader.Models.Translate
                     var s = str.Split('-');
                     var x1 = uint.Parse(s[0]);
                     var x2 = uint.Parse(s[1]);
-                    var f = TranslateMetods.UintRange(x1, x2 + 1).ToList();
+                    var f = TranslateMetods.UintRange(x1, x2 + 1UL).ToList();
                     values.AddRange(f);
                     continue;
                 }

@@ -8,11 +8,11 @@ namespace LogReader.Models.Translate
 {
     public static class TranslateMetods
     {
-        public static IEnumerable<uint> UintRange(uint start, uint end)
+        public static IEnumerable<uint> UintRange(uint start, ulong end)
         {
-            for (uint index = start; index < end; index++)
+            for (ulong index = start; index < end; index++)
             {
-                yield return index;
+                yield return (uint)index;
             }
         }
         public static uint? GetValueFromStorage(RecordStorage.RecordStorage storage, List<string> path)
