@@ -66,13 +66,13 @@ namespace LogReader.Models.Formats
         public readonly FormatComponent[] components = null;
         public string ToString(System.Collections.BitArray source, bool isNoname)
         {
-            string result = name + ":";
+            string result = isNoname ? "" : name + ":";
             foreach (var component in components)
             {
                 string componentString = component.ToString(source);
                 if (componentString != "")
                 {
-                    result += ("\n" + componentString.Replace("\n", "\n      "));
+                    result += ((result == "" ? "" : "\n") + componentString.Replace("\n", "\n      "));
                 }
 
             }

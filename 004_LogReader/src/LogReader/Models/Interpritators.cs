@@ -127,8 +127,13 @@ namespace LogReader.Models.Interpritators
 
 		public static string TrainInterpritator(Kwargs kwargs, BitArray source)
 		{
+			BitArray data = source;
+			if (kwargs.MemoryName != "")
+			{
+				data = FormatMemory.GetVariable(kwargs.MemoryName);
+			}
 			DataTrain.DataTrain.Clear();
-			BitArray childs = source;
+			BitArray childs = data;
 			while(childs.Length > 32)
 			{
 				BitArray typeArray = BitArrayUtility.GetSegmentFromBitArray(childs, 0, 8);

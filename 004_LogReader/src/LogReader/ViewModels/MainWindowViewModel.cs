@@ -170,6 +170,7 @@ namespace LogReader.ViewModels
         #endregion
 
         private string _stringToPrint = "";
+        private bool _isHeaderPrinted;
 
         #region Методы комманд
 
@@ -356,6 +357,7 @@ namespace LogReader.ViewModels
             {
                 var filteredRecords = Records.Where(r => Filter.isPassed(r));
                 filteredRecords = ApplySearchFilter(filteredRecords, SearchText);
+                filteredRecords = ApplySurroundingRecordsFilter(filteredRecords);
 
                 SortedRecords = new ObservableCollection<Record>(filteredRecords);
 
@@ -363,6 +365,7 @@ namespace LogReader.ViewModels
                 {
                     AcceptTranslateCommand.Execute(null);
                 }
+                FlipFlopFocusedItem();
             }
         }
 
@@ -471,6 +474,7 @@ namespace LogReader.ViewModels
             }
 
             _stringToPrint = GetStringForPrinting();
+            _isHeaderPrinted = false;
 
             System.Drawing.Printing.PrintDocument printDocument = new System.Drawing.Printing.PrintDocument();
             printDocument.PrintPage += PrintPageHandler;
@@ -546,16 +550,21 @@ namespace LogReader.ViewModels
         {
             Font printFont = new Font("Times New Roman", 11);
             int charactersOnPage, linesPerPage;
-            e.Graphics.MeasureString(_stringToPrint, printFont, e.MarginBounds.Size, StringFormat.GenericTypographic, out charactersOnPage, out linesPerPage);
-            var separatorNum = charactersOnPage / linesPerPage;
+            if (!_isHeaderPrinted)
+            {
+                e.Graphics.MeasureString(_stringToPrint, printFont, e.MarginBounds.Size, StringFormat.GenericTypographic, out charactersOnPage, out linesPerPage);
+                var separatorNum = linesPerPage > 0 ? charactersOnPage / linesPerPage : 1;
 
-            string separator = new string('—', separatorNum - 1) + "\n";
-            _stringToPrint = GetHeaderForPrint() + separator + _stringToPrint;
+                string separator = new string('—', separatorNum - 1) + "\n";
+                _stringToPrint = GetHeaderForPrint() + separator + _stringToPrint;
+                _isHeaderPrinted = true;
+            }
 
             e.Graphics.MeasureString(_stringToPrint, printFont, e.MarginBounds.Size, StringFormat.GenericTypographic, out charactersOnPage, out linesPerPage);
             e.Graphics.DrawString(_stringToPrint, printFont, Brushes.Black, e.MarginBounds, StringFormat.GenericTypographic);
             _stringToPrint = _stringToPrint.Substring(charactersOnPage);
             e.HasMorePages = _stringToPrint.Length > 0;
+            printFont.Dispose();
         }
 
         #endregion

@@ -111,6 +111,7 @@ namespace LogReader.ViewModels
             e.Graphics.DrawString(_stringToPrint, printFont, Brushes.Black, e.MarginBounds, StringFormat.GenericTypographic);
             _stringToPrint = _stringToPrint.Substring(charactersOnPage);
             e.HasMorePages = _stringToPrint.Length > 0;
+            printFont.Dispose();
         }
     }
 }

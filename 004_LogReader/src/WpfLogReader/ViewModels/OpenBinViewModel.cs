@@ -22,7 +22,7 @@ namespace LogReader.ViewModels
             IsSelected = true;
             ObjectName = new Regex(@"^@OBJECT(?<name>.+)$", RegexOptions.Multiline | RegexOptions.Compiled)
                 .Match(File.ReadAllText(path, Encoding.GetEncoding(1251)))
-                .Groups["name"].Value;
+                .Groups["name"].Value.Replace("\r", "");
         }
         public string Name { get; set; }
         public string ObjectName { get; set; }
